@@ -1,0 +1,7 @@
+namespace GalbeLia.Constants {
+    public enum UpdateType {
+        Production,
+        Beta,
+        Master
+    }
+}

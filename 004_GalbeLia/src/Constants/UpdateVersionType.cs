@@ -1,0 +1,8 @@
+namespace GalbeLia.Constants {
+    public enum UpdateVersionType {
+        Latest,
+        TagLatest,
+        Select,
+        Upgrade
+    }
+}

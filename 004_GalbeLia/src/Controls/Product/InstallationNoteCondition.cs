@@ -1,0 +1,7 @@
+namespace GalbeLia.Controls.Product {
+    public enum InstallationNoteCondition {
+        InstallAndUpdate,
+        InstallOnly,
+        UpdateOnly
+    }
+}

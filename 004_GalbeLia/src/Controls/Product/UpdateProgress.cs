@@ -1,0 +1,11 @@
+namespace GalbeLia.Controls.Product {
+    public enum UpdateProgress {
+        DownloadStart,
+        DownloadEnd,
+        BackupStart,
+        BackupEnd,
+        UpdateFilesStart,
+        UpdateFileError,
+        UpdateFilesEnd
+    }
+}

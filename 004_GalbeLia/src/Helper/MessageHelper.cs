@@ -1,0 +1,20 @@
+using System;
+using System.Collections.ObjectModel;
+using BrisaNia_Infrastructure;
+
+namespace GalbeLia.Helper
+{
+    public static class MessageHelper
+    {
+        public static void ShowMessage(string message, ref ObservableCollection<string> errors)
+        {
+            if (MainArgs.HasKey("nowindow"))
+            {
+                Console.WriteLine(message);
+                return;
+            }
+
+            errors.Add(message);
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using BrisaNia_InfrastructureWPF.Controls.Infrastructure;
+using System;
+
+namespace GalbeLia.Infrastructure {
+    public interface IMainWindowControlViewModel {
+        void Initialize();
+
+        event EventHandler Closed;
+    }
+}

@@ -1,0 +1,5 @@
+namespace GalbeLia.Infrastructure {
+    interface IRefresh {
+        void Refresh();
+    }
+}
