@@ -207,7 +207,7 @@ namespace Brisania.Licensing.Common.Client
 			return LicenseStatus.Valid;
 		}
 
-		public static async Task<ReadLicenseResult> UpdateLicenseAsync(string activationCode)
+		public static async Task<ReadLicenseResult> UpdateLicenseAsync(string activationCode = null)
 		{
 			string machineKey = MachineKey.Get();
 			string machineName = Environment.MachineName;

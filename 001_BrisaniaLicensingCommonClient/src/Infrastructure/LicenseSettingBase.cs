@@ -4,6 +4,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using Brisania.Licensing.Common.Client.Infrastructure;
 using Brisania.Licensing.LicenseServerClient.LicenseServer;
+using License = Brisania.Licensing.LicenseServerClient.LicenseServer.License;
 
 namespace Brisania.Licensing.Common.Client.Infrastructure
 {

@@ -8,6 +8,7 @@ using Brisania.Licensing.Common.Utils;
 using Brisania.Licensing.LicenseServerClient;
 using Brisania.Licensing.LicenseServerClient.LicenseServer;
 using Brisania.Licensing.LicenseServerClient.LicenseServerFileTransfer;
+using ProductVersionContent = Brisania.Licensing.LicenseServerClient.LicenseServerFileTransfer.ProductVersionContent;
 
 namespace Brisania.Licensing.Common.Client.Infrastructure
 {

@@ -1,0 +1,9 @@
+namespace Brisania.Licensing.Common.Client.Entities
+{
+    public enum ReadLicenseResult
+    {
+        DidNothing,
+        ReadLocalLicense,
+        ReceivedUpdatedLicense
+    }
+}

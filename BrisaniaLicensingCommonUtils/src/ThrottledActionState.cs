@@ -1,0 +1,9 @@
+namespace Brisania.Licensing.Common.Utils
+{
+    public enum ThrottledActionState
+    {
+        Queued,
+        Executing,
+        Executed
+    }
+}
