@@ -7,7 +7,7 @@ using Brisania.Licensing.Common.Client.Infrastructure;
 using Brisania.Licensing.Common.Utils.Exceptions;
 using Microsoft.CSharp;
 using Xunit;
-using LicenseServer = Brisania.Licensing.LicenseServerClient.LicenseServer;
+using Contracts = Brisania.Licensing.LicenseServerClient.LicenseServer;
 
 namespace Tests
 {
@@ -24,17 +24,17 @@ namespace Tests
         /// <summary>
         /// A licence as the server sends it, with a public key and a signature that does not belong to it
         /// </summary>
-        internal static LicenseServer.License UnsignedLicense(string serial, DateTime validUntil)
+        internal static Contracts.License UnsignedLicense(string serial, DateTime validUntil)
         {
             using (var rsa = new RSACryptoServiceProvider(1024))
             {
-                return new LicenseServer.License
+                return new Contracts.License
                 {
-                    Result = new LicenseServer.ClientLicense
+                    Result = new Contracts.ClientLicense
                     {
                         Serial = serial,
-                        Products = new[] { new LicenseServer.LicenseProduct { ProductCode = "Prod", Product = "Product", ValidUntil = validUntil } },
-                        Modules = new[] { new LicenseServer.LicenseModule { ProductCode = "Prod", ModuleCode = "Mod", Module = "Module", ValidUntil = validUntil } }
+                        Products = new[] { new Contracts.LicenseProduct { ProductCode = "Prod", Product = "Product", ValidUntil = validUntil } },
+                        Modules = new[] { new Contracts.LicenseModule { ProductCode = "Prod", ModuleCode = "Mod", Module = "Module", ValidUntil = validUntil } }
                     },
                     PublicParameters = rsa.ExportParameters(false),
                     Signature = new byte[128]
