@@ -4,12 +4,10 @@ using Brisania.Licensing.Common.Client.Entities;
 using Brisania.Licensing.Common.Utils;
 using Brisania.Licensing.LicenseServerClient.LicenseServer;
 using GalbeLia.Constants;
-using GalbeLia.Controls.DataProvider;
 using GalbeLia.Controls.InstallSoftware;
 using GalbeLia.Controls.IisProduct;
 using GalbeLia.Controls.IisSiteManager;
 using GalbeLia.Controls.Product;
-using GalbeLia.Controls.Product.Models;
 using GalbeLia.Controls.Settings;
 using GalbeLia.Helper;
 using GalbeLia.Infrastructure;
@@ -25,11 +23,8 @@ using System.Windows;
 using System.Windows.Input;
 using File = System.IO.File;
 using MessageBox = System.Windows.MessageBox;
-using GalbeLia.Controls.Product.Models.LicenseServer;
 using Brisania.Licensing.LicenseServerClient;
 using Microsoft.Web.Administration;
-using GalbeLia.Controls.Product.Models.Local;
-using Brisania.Licensing.Common.Models.Entities.Manager.LicenseServer;
 using Brisania.Licensing.Common.Utils.Exceptions;
 
 namespace GalbeLia

@@ -9,12 +9,9 @@ using Brisania.Licensing.Common.Client;
 using Brisania.Licensing.Common.Client.Entities;
 using Brisania.Licensing.Common.Client.Infrastructure;
 using Brisania.Licensing.Common.Utils;
-using GalbeLia.Controls.DataProvider;
 using GalbeLia.Controls.IisProduct;
 using GalbeLia.Controls.IisSiteManager;
 using GalbeLia.Controls.Product;
-using GalbeLia.Controls.Product.Models;
-using GalbeLia.Controls.Product.Models.Local;
 using GalbeLia.Controls.Settings;
 using GalbeLia.Helper;
 using GalbeLia.Infrastructure;
@@ -27,14 +24,10 @@ using File = System.IO.File;
 using Brisania.Licensing.LicenseServerClient;
 using Brisania.Licensing.LicenseServerClient.LicenseServer;
 using MessageBox = System.Windows.MessageBox;
-using GalbeLia.Controls.Product.Models.LicenseServer;
 using GalbeLia.Constants;
-using Brisania.Licensing.Common.Models.Entities.Manager.LicenseServer;
 using System.Windows;
 using Directory = System.IO.Directory;
 using Brisania.Licensing.Common.Utils.Exceptions;
-using GalbeLia.Controls.Product.Models.Other;
-using Brisania.Licensing.Common.Models.Entities.Manager.ClientUpdateManager;
 using GalbeLia.Controls.InstallSoftware;
 
 namespace GalbeLia

@@ -2,7 +2,6 @@ using Brisania.Licensing.Common.Client;
 using Brisania.Licensing.Common.Client.Infrastructure;
 using Brisania.Licensing.Common.Utils;
 using GalbeLia.Controls.Product;
-using GalbeLia.Controls.Product.Models;
 using BrisaNia_Infrastructure;
 using BrisaNia_Infrastructure.Serialization;
 using BrisaNia_InfrastructureWPF.Windows;
@@ -16,7 +15,6 @@ using System.Text;
 using File = System.IO.File;
 using Brisania.Licensing.Common.Client.Entities;
 using System.Linq;
-using GalbeLia.Controls.Product.Models.LicenseServer;
 
 namespace GalbeLia
 {
@@ -51,7 +49,7 @@ namespace GalbeLia
             var result = productDownloader.DownloadProductVersion(ProductCode, null, beta, updateZipPath, false, currentVersion, null, false, true);
             Log.Debug("Update download result: {0}", result);
 
-            if (result == DownloadStatus.DownloadSuccesfull)
+            if (result == DownloadStatus.NewVersionDownloaded)
             {
                 Log.Debug("Extracting downloaded update");
 

@@ -12,18 +12,13 @@ using Brisania.Licensing.Common.Client;
 using Brisania.Licensing.Common.Client.Infrastructure;
 using Brisania.Licensing.Common.Utils;
 using Brisania.Licensing.Common.Utils.Exceptions;
-using GalbeLia.Controls.Controller.Models;
-using GalbeLia.Controls.DataProvider;
 using GalbeLia.Controls.IisProduct;
 using GalbeLia.Controls.IisSiteManager;
 using GalbeLia.Controls.Product;
-using GalbeLia.Controls.Product.Models.Local;
 using GalbeLia.Controls.Settings;
 using GalbeLia.Helper;
 using GalbeLia.Infrastructure;
 using BrisaNia_Infrastructure;
-using BrisaNia_InfrastructureWPF.Controls.Animation;
-using BrisaNia_InfrastructureWPF.Helpers;
 
 using StringBuilder = System.Text.StringBuilder;
 using MessageBox = System.Windows.MessageBox;

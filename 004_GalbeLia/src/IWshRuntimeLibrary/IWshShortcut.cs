@@ -7,6 +7,7 @@ namespace IWshRuntimeLibrary
 {
     [Guid("F935DC23-1CF0-11D0-ADB9-00C04FD58A0B"), TypeIdentifier]
     [DefaultMember("FullName"), ComImport]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface IWshShortcut
     {
         [DispId(0)]

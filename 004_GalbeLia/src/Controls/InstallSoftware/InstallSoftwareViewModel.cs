@@ -20,7 +20,7 @@ using Microsoft.Web.Administration;
 
 namespace GalbeLia.Controls.InstallSoftware
 {
-  public class InstallSoftwareViewModel : ControlViewModelBase, IMainWindowControlViewModel
+  public class InstallSoftwareViewModel : ControlViewModelBase, IMainWindowControlViewModel, IRefresh
   {
     private readonly ICollection<ProductViewModel> _installations;
     private readonly IisViewModel _iis;
@@ -368,6 +368,11 @@ namespace GalbeLia.Controls.InstallSoftware
       },
         msg: "Refreshing...",
         canBeCancelled: false);
+    }
+
+    public void Refresh()
+    {
+      Initialize();
     }
 
     public void CheckProductCodes(string[] productCodes)

@@ -37,7 +37,7 @@ namespace GalbeLia.Controls.InstallSoftware
 
         #region Ctor
 
-        public ProductConfigurationViewModel(InstallSoftwareViewModel parent, IisViewModel iis, manager_product product, IisSiteViewModel site, List<IisSiteViewModel> installedInOtherSites, bool isSelectedAsProductDependency)
+        public ProductConfigurationViewModel(InstallSoftwareViewModel parent, IisViewModel iis, manager_product product, IisSiteViewModel site, List<IisSiteViewModel> otherSitesWhereApplicationIsInstalled, bool productWasOnlySelectedBecauseItIsADependency)
             : base(parent)
         {
             Product = product;
@@ -50,15 +50,15 @@ namespace GalbeLia.Controls.InstallSoftware
             ApplicationPoolName = product.IisAppPoolName;
             ApplicationPoolConfiguration = new ApplicationPoolConfigurationViewModel(this)
             {
-                NetClrVersion = product.IisAppPoolNetClrVersion ?? Brisania.Licensing.Common.Models.Constants.AppPoolNetClrVersion.Default.ToString(),
+                NetClrVersion = product.IisAppPoolNetClrVersion ?? Brisania.Licensing.Common.Models.Constants.AppPoolNetClrVersion.V40.ToString(),
                 ManagedPipelineMode = product.IisAppPoolManagedPipelineMode ?? Brisania.Licensing.Common.Models.Constants.AppPoolManagedPipelineMode.Integrated.ToString(),
                 Identity = product.IisAppPoolIdentity ?? Brisania.Licensing.Common.Models.Constants.AppPoolIdentity.ApplicationPoolIdentity.ToString()
             };
             ProductHasIisConfiguration = !string.IsNullOrEmpty(product.IisDefaultApplicationPath);
-            if (isSelectedAsProductDependency)
+            if (productWasOnlySelectedBecauseItIsADependency)
             {
-                IsInstalledInAnOtherSite = installedInOtherSites.Any();
-                InstalledInOtherSites = installedInOtherSites;
+                IsInstalledInAnOtherSite = otherSitesWhereApplicationIsInstalled.Any();
+                InstalledInOtherSites = otherSitesWhereApplicationIsInstalled;
             }
             if (site != null && IsInstalledInAnOtherSite)
             {
