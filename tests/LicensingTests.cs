@@ -1,9 +1,12 @@
 using System;
 using System.CodeDom.Compiler;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
+using System.Threading;
 using Brisania.Licensing.Common.Client;
 using Brisania.Licensing.Common.Client.Infrastructure;
+using Brisania.Licensing.Common.Utils;
 using Brisania.Licensing.Common.Utils.Exceptions;
 using Microsoft.CSharp;
 using Xunit;
@@ -63,6 +66,30 @@ namespace Tests
             {
                 UserLicenseSetting.My.License = null;
             }
+        }
+
+        [Fact]
+        public void ThrottlerRunsAtMostItsCountAtOnceAndQueuesTheRest()
+        {
+            var throttler = new ConcurrentActionThrottler(2);
+            var release = new ManualResetEventSlim();
+            int running = 0, mostRunning = 0;
+            ThrottledAction[] actions = Enumerable.Range(0, 3).Select(x => throttler.Execute(() =>
+            {
+                int now = Interlocked.Increment(ref running);
+                lock (throttler)
+                {
+                    mostRunning = Math.Max(mostRunning, now);
+                }
+                release.Wait();
+                Interlocked.Decrement(ref running);
+            })).ToArray();
+
+            Assert.Equal(ThrottledActionState.Queued, actions[2].State);
+            release.Set();
+            SpinWait.SpinUntil(() => actions.All(x => x.IsExecuted), 5000);
+            Assert.All(actions, x => Assert.True(x.IsExecuted));
+            Assert.Equal(2, mostRunning);
         }
 
         [Fact]
