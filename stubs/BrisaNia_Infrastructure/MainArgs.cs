@@ -17,15 +17,16 @@ namespace BrisaNia_Infrastructure
             return IndexOf(key) >= 0;
         }
 
-        /// <summary>The value after the key, converted to T; default when the key or its value is missing.</summary>
+        /// <summary>The value after the key, converted to T; an empty value when the key has none, default when the key is missing.</summary>
         public static T GetValue<T>(string key)
         {
             var index = IndexOf(key) + 1;
-            if (index == 0 || index >= Args.Length || Args[index].StartsWith(KeyPrefix.ToString()))
+            if (index == 0)
             {
                 return default(T);
             }
-            return (T)TypeDescriptor.GetConverter(typeof(T)).ConvertFromInvariantString(Args[index]);
+            var value = index >= Args.Length || Args[index].StartsWith(KeyPrefix.ToString()) ? string.Empty : Args[index];
+            return (T)TypeDescriptor.GetConverter(typeof(T)).ConvertFromInvariantString(value);
         }
 
         private static int IndexOf(string key)
