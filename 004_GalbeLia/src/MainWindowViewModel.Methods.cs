@@ -608,9 +608,14 @@ namespace GalbeLia
             }
             else
             {
+                var started = false;
                 foreach (var installation in Installations)
                 {
-                    update(installation, installationUpdateCompleted);
+                    started |= update(installation, installationUpdateCompleted);
+                }
+                if (!started)
+                {
+                    end();
                 }
             }
 
