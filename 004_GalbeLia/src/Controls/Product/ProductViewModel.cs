@@ -25,7 +25,7 @@ namespace GalbeLia.Controls.Product
     /// </summary>
     public class ProductViewModel : ControlViewModelBase
     {
-        #region Fields (9)
+        #region Fields (8)
 
         private readonly MainWindowViewModel _mainWindow;
         private readonly IisViewModel _iis;
@@ -33,7 +33,6 @@ namespace GalbeLia.Controls.Product
         private bool _isNewInstallation;
         private bool _isUpdating;
         private string _availableVersion;
-        private UpdateProgress? _progress;
         private string _progressText;
         private List<InstallationNoteViewModel> _installationNotes;
 
@@ -59,7 +58,7 @@ namespace GalbeLia.Controls.Product
 
         #endregion Constructors
 
-        #region Properties (20)
+        #region Properties (19)
 
         public string InstallationId => _installation.Id;
         public string ProductCode => _installation.ProductCode;
@@ -114,16 +113,6 @@ namespace GalbeLia.Controls.Product
         }
 
         public bool UpdateAvailable => AvailableVersion != null;
-
-        public UpdateProgress? Progress
-        {
-            get => _progress;
-            private set
-            {
-                _progress = value;
-                OnPropertyChanged(nameof(Progress));
-            }
-        }
 
         public string ProgressText
         {
@@ -203,7 +192,6 @@ namespace GalbeLia.Controls.Product
                 action: update =>
                 {
                     IsUpdating = false;
-                    Progress = null;
                     ProgressText = null;
 
                     if (update.exception != null)
@@ -222,7 +210,10 @@ namespace GalbeLia.Controls.Product
                         return;
                     }
 
-                    AvailableVersion = null;
+                    if (update.result.ErrorMessage != null)
+                        HandleException(new ValidationException(update.result.ErrorMessage));
+                    else
+                        AvailableVersion = null;
                     OnPropertyChanged(nameof(Version));
                     OnPropertyChanged(nameof(Beta));
                     OnPropertyChanged(nameof(UpdatedAt));
@@ -348,7 +339,6 @@ namespace GalbeLia.Controls.Product
 
         private void ReportProgress(UpdateProgress progress, string text)
         {
-            Progress = progress;
             ProgressText = text;
         }
 
