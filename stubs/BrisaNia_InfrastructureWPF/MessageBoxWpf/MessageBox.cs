@@ -33,9 +33,14 @@ namespace BrisaNia_InfrastructureWPF.MessageBoxWpf
 
     public static class MessageBox
     {
-        /// <summary>Shows the message with the given buttons; returns the chosen button's text, null when closed without one.</summary>
+        /// <summary>Shows the message with the given buttons, built on the UI thread; returns the chosen button's text, null when closed without one.</summary>
         public static string Show(string message, string caption, MessageBoxImage image, IMessageBoxWpfButton[] buttons)
         {
+            var dispatcher = Application.Current?.Dispatcher;
+            if (dispatcher != null && !dispatcher.CheckAccess())
+            {
+                return dispatcher.Invoke(() => Show(message, caption, image, buttons));
+            }
             switch (image)
             {
                 case MessageBoxImage.Error:
