@@ -1,3 +1,4 @@
+using System;
 using System.CodeDom.Compiler;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
@@ -27,9 +28,9 @@ namespace GalbeLia.Controls.Product
 
         #endregion Constructors
 
-        #region Methods (3)
+        #region Methods (4)
 
-        // Private Methods (3) 
+        // Private Methods (4) 
 
         private void Initialize()
         {
@@ -37,6 +38,7 @@ namespace GalbeLia.Controls.Product
             vm?.Initialize();
             if (vm != null)
             {
+                ShowMarkdown(vm);
                 if (_contentWatcher != null)
                 {
                     _contentWatcher.EnableRaisingEvents = false;
@@ -45,8 +47,17 @@ namespace GalbeLia.Controls.Product
                 _contentWatcher = FileSystemWatcher2.Watch(vm.FullPath, (e, a) =>
                 {
                     vm.RefreshContent();
+                    Dispatcher.BeginInvoke(new Action(() => ShowMarkdown(vm)));
                 }, 500);
                 _contentWatcher.EnableRaisingEvents = true;
+            }
+        }
+
+        private void ShowMarkdown(InstallationNoteContentViewModel vm)
+        {
+            if (vm.IsMarkdown)
+            {
+                MarkdownViewer.Markdown = File.ReadAllText(vm.FullPathUri.LocalPath);
             }
         }
 
