@@ -1,18 +1,19 @@
 // Stand-in for the maker's BrisaNia_InfrastructureWPF library, which is not available: a small working replacement with only the members this product calls.
+using System;
 using System.Windows;
 using System.Windows.Controls;
 
 namespace BrisaNia_InfrastructureWPF
 {
-    /// <summary>A plain modal dialog: the content above a row of buttons; returns the clicked button's text.</summary>
+    /// <summary>A plain modal dialog, built on the UI thread: the content above a row of buttons; returns the clicked button's text.</summary>
     internal static class Dialog
     {
-        public static string Show(string caption, UIElement content, params string[] buttons)
+        public static string Show(string caption, Func<UIElement> createContent, params string[] buttons)
         {
             var dispatcher = Application.Current?.Dispatcher;
             if (dispatcher != null && !dispatcher.CheckAccess())
             {
-                return dispatcher.Invoke(() => Show(caption, content, buttons));
+                return dispatcher.Invoke(() => Show(caption, createContent, buttons));
             }
 
             string clicked = null;
@@ -35,7 +36,7 @@ namespace BrisaNia_InfrastructureWPF
                 buttonPanel.Children.Add(button);
             }
             var panel = new StackPanel { Margin = new Thickness(10) };
-            panel.Children.Add(content);
+            panel.Children.Add(createContent());
             panel.Children.Add(buttonPanel);
             window.Content = panel;
             window.ShowDialog();

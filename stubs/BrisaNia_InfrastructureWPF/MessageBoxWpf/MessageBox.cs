@@ -33,14 +33,9 @@ namespace BrisaNia_InfrastructureWPF.MessageBoxWpf
 
     public static class MessageBox
     {
-        /// <summary>Shows the message with the given buttons, built on the UI thread; returns the chosen button's text, null when closed without one.</summary>
+        /// <summary>Shows the message with the given buttons; returns the chosen button's text, null when closed without one.</summary>
         public static string Show(string message, string caption, MessageBoxImage image, IMessageBoxWpfButton[] buttons)
         {
-            var dispatcher = Application.Current?.Dispatcher;
-            if (dispatcher != null && !dispatcher.CheckAccess())
-            {
-                return dispatcher.Invoke(() => Show(message, caption, image, buttons));
-            }
             switch (image)
             {
                 case MessageBoxImage.Error:
@@ -56,8 +51,8 @@ namespace BrisaNia_InfrastructureWPF.MessageBoxWpf
                     SystemSounds.Asterisk.Play();
                     break;
             }
-            var text = new TextBlock { Text = message, TextWrapping = TextWrapping.Wrap, MaxWidth = 500 };
-            return Dialog.Show(caption, text, buttons.Select(x => x.Text).ToArray());
+            return Dialog.Show(caption, () => new TextBlock { Text = message, TextWrapping = TextWrapping.Wrap, MaxWidth = 500 },
+                buttons.Select(x => x.Text).ToArray());
         }
     }
 }

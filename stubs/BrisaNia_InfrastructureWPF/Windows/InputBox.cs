@@ -8,12 +8,16 @@ namespace BrisaNia_InfrastructureWPF.Windows
         /// <summary>Asks for one text; null when cancelled.</summary>
         public static string GetValue(string caption)
         {
-            var textBox = new TextBox { MinWidth = 300 };
-            var panel = new StackPanel();
-            panel.Children.Add(new TextBlock { Text = caption });
-            panel.Children.Add(textBox);
-            textBox.Loaded += (s, e) => textBox.Focus();
-            return Dialog.Show(caption, panel, "OK", "Cancel") == "OK" ? textBox.Text : null;
+            TextBox textBox = null;
+            return Dialog.Show(caption, () =>
+            {
+                textBox = new TextBox { MinWidth = 300 };
+                var panel = new StackPanel();
+                panel.Children.Add(new TextBlock { Text = caption });
+                panel.Children.Add(textBox);
+                textBox.Loaded += (s, e) => textBox.Focus();
+                return panel;
+            }, "OK", "Cancel") == "OK" ? textBox.Text : null;
         }
     }
 }
