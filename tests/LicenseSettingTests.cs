@@ -82,6 +82,7 @@ namespace Tests
             Assert.Equal("Site C", LicenseSetting.GetSiteApplicationInstalledInOtherSite("Site A", "Api"));
             Assert.Equal("Site D", LicenseSetting.GetSiteApplicationInstalledInOtherSite("Site B", "Api"));
             Assert.Null(LicenseSetting.GetSiteApplicationInstalledInOtherSite("Site A", "Web"));
+            Assert.Equal("Site C", ReadSettingsFile().ProductDependencyOtherLocations.Single(x => x.SiteName == "Site A").InstalledAtSiteName);
         }
     }
 }

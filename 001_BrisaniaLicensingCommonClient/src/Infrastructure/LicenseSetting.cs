@@ -352,6 +352,7 @@ namespace Brisania.Licensing.Common.Client.Infrastructure
 				LicenseSetting.My.ProductDependencyOtherLocations.Add(productDependencyOtherLocation);
 			}
 			productDependencyOtherLocation.InstalledAtSiteName = otherSiteName;
+			LicenseSetting.Save();
 		}
 
 		public static string GetSiteApplicationInstalledInOtherSite(string siteName, string productCode)
