@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Threading;
 using Brisania.Licensing.Common.Client.Infrastructure;
@@ -80,11 +81,31 @@ namespace Tests
             string target = Path.Combine(_root.Root, "Unzipped");
             double created = 0, extracted = 0;
             ZipFileWithProgress.CreateFromDirectory(source, zip, progress => created = progress);
+            using (ZipArchive archive = ZipFile.Open(zip, ZipArchiveMode.Update))
+            {
+                archive.CreateEntry("logs/");
+            }
+            Directory.CreateDirectory(target);
+            File.WriteAllText(Path.Combine(target, "web.config"), "<configuration><appSettings /></configuration>");
             ZipFileWithProgress.ExtractToDirectory(zip, target, progress => extracted = progress);
 
             Assert.Equal(1, created);
             Assert.Equal(1, extracted);
             Assert.Equal(File.ReadAllBytes(Path.Combine(source, "bin", "app.dll")), File.ReadAllBytes(Path.Combine(target, "bin", "app.dll")));
+            Assert.Equal("<configuration />", File.ReadAllText(Path.Combine(target, "web.config")));
+            Assert.True(Directory.Exists(Path.Combine(target, "logs")));
+        }
+
+        [Fact]
+        public void CopyAllFilesCreatesTheDestinationFolder()
+        {
+            string source = Path.Combine(_root.Root, "FlatSource");
+            Directory.CreateDirectory(source);
+            File.WriteAllText(Path.Combine(source, "web.config"), "<configuration />");
+            string target = Path.Combine(_root.Root, "FlatTarget");
+
+            FileHelper.CopyAllFiles(source, target);
+
             Assert.Equal("<configuration />", File.ReadAllText(Path.Combine(target, "web.config")));
         }
 

@@ -9,6 +9,7 @@ namespace GalbeLia.Helper
     {
         public static void CopyAllFiles(string sourcePath, string destinationPath, string[] excludedFolders = null, string[] excludedFiles = null, bool overwrite = true)
         {
+            Directory.CreateDirectory(destinationPath);
             foreach (string dirPath in Directory.GetDirectories(sourcePath, "*", SearchOption.AllDirectories))
             {
                 if (excludedFolders == null || excludedFolders.FirstOrDefault(x => dirPath.StartsWith(x, false, CultureInfo.InvariantCulture)) == null)

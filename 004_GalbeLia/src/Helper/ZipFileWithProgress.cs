@@ -18,7 +18,7 @@ namespace GalbeLia.Helper
             {
                 foreach (var file in directoryContent)
                 {
-                    var entryName = file.FullName.Substring(sourceDirectoryName.Length + 1);
+                    var entryName = file.FullName.Substring(sourceDirectoryName.Length).TrimStart(Path.DirectorySeparatorChar);
                     var entry = archive.CreateEntry(entryName);
                     entry.LastWriteTime = file.LastWriteTime;
                     using (var sourceStream = File.Open(file.FullName, FileMode.Open, FileAccess.Read, FileShare.Read))
@@ -51,9 +51,11 @@ namespace GalbeLia.Helper
                     if (!fileToExtractPath.StartsWith(destinationRoot, StringComparison.OrdinalIgnoreCase))
                         throw new IOException($"Archive entry '{entry.FullName}' is outside the destination directory.");
                     Directory.CreateDirectory(Path.GetDirectoryName(fileToExtractPath));
+                    if (entry.Name.Length == 0)
+                        continue;
 
                     using (var sourceStream = entry.Open())
-                    using (var destinationStream = File.OpenWrite(fileToExtractPath))
+                    using (var destinationStream = File.Create(fileToExtractPath))
                     {
                         var stream = new StreamWithProgress(destinationStream, null, new BasicProgress<int>(i =>
                         {
