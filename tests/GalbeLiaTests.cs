@@ -5,8 +5,10 @@ using System.Linq;
 using System.Threading;
 using Brisania.Licensing.Common.Client.Infrastructure;
 using BrisaNia_Infrastructure.Serialization;
+using GalbeLia;
 using GalbeLia.Helper;
 using GalbeLia.Infrastructure.RevitModules;
+using Microsoft.Web.Administration;
 using Xunit;
 
 namespace Tests
@@ -107,6 +109,18 @@ namespace Tests
             FileHelper.CopyAllFiles(source, target);
 
             Assert.Equal("<configuration />", File.ReadAllText(Path.Combine(target, "web.config")));
+        }
+
+        [Fact]
+        public void ApplicationOfASiteWithoutWebBindingHasNoUrl()
+        {
+            string config = Path.Combine(_root.Root, "applicationHost.config");
+            File.WriteAllText(config, "<configuration><system.applicationHost><sites><site name=\"Intranet\"><application path=\"/\" /><application path=\"/app\" />"
+                + "<bindings><binding protocol=\"http\" bindingInformation=\"*:8080:\" /></bindings></site></sites></system.applicationHost></configuration>");
+
+            var iis = new IisViewModel(null, () => new ServerManager(config));
+
+            Assert.All(iis.Sites.Single().Applications, x => Assert.Null(x.Url));
         }
 
         [Fact]

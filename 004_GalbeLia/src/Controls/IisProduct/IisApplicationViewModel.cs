@@ -14,7 +14,7 @@ namespace GalbeLia.Controls.IisProduct {
             ApplicationPool = iis.ApplicationPools.SingleOrDefault(pool => pool.Name == application.ApplicationPoolName);
             Path = application.Path;
             PhysicalPath = application.VirtualDirectories.SingleOrDefault(x => x.Path == "/")?.PhysicalPath;
-            Url = (site.Url + Path).Trim('/').EmptyAsNull();
+            Url = site.Url == null ? null : (site.Url + Path).Trim('/').EmptyAsNull();
         }
 
         public IisSiteViewModel Site { get; }
