@@ -181,7 +181,10 @@ namespace GalbeLia
                                             mi.Invoke(installer, new object[] { inst });
                                         }
                                     }
-                                    catch { }
+                                    catch (Exception e)
+                                    {
+                                        HandleException(e.InnerException ?? e);
+                                    }
                                 }
                             }
                         }
@@ -428,14 +431,17 @@ namespace GalbeLia
                     var installer = ProductInstallerHelper.GetProductInstaller(inst.ProductCode, inst.ParentProductCode);
                     if (installer != null)
                     {
-                        try
+                        foreach (var newInst in newInstallations)
                         {
-                            foreach (var newInst in newInstallations)
+                            try
                             {
                                 installer.Installed(newInst);
                             }
+                            catch (Exception e)
+                            {
+                                HandleException(e);
+                            }
                         }
-                        catch { }
                     }
 
                     Licensing.UpdateInstallations();

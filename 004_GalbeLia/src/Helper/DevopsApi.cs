@@ -93,8 +93,7 @@ namespace GalbeLia.Helper
             {
                 using (var client = NewHttpClient())
                 using (HttpResponseMessage response =
-                    client.GetAsync(_devopsUrl + "build/definitions?" + "api-version=5.1" + "&name=" + definitionName)
-                        .Result)
+                    await client.GetAsync(_devopsUrl + "build/definitions?" + "api-version=5.1" + "&name=" + Uri.EscapeDataString(definitionName)))
                 {
                     response.EnsureSuccessStatusCode();
                     string resultStr = await response.Content.ReadAsStringAsync();
@@ -116,10 +115,9 @@ namespace GalbeLia.Helper
                 if (string.IsNullOrEmpty(branchName))
                     branchName = "master";
                 using (var client = NewHttpClient())
-                using (HttpResponseMessage response = client
+                using (HttpResponseMessage response = await client
                     .GetAsync(_devopsUrl + "build/builds?" + "api-version=5.1" +
-                              "&branchName=refs/heads/" + branchName + "&definitions=" + definitionId)
-                    .Result)
+                              "&branchName=" + Uri.EscapeDataString("refs/heads/" + branchName) + "&definitions=" + definitionId))
                 {
                     response.EnsureSuccessStatusCode();
                     string resultStr = await response.Content.ReadAsStringAsync();
@@ -169,6 +167,7 @@ namespace GalbeLia.Helper
                 using (var client = NewHttpClient())
                 using (var response = await client.GetAsync(downloadUrl))
                 {
+                    response.EnsureSuccessStatusCode();
                     string tempPath = Path.GetTempFileName();
                     string extractTempPath = tempPath + "_extract";
 

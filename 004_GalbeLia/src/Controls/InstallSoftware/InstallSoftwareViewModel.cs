@@ -72,10 +72,10 @@ namespace GalbeLia.Controls.InstallSoftware
     {
       get
       {
-        return AvailableProducts.Where(x => x.IsCheckedOrInheritedFromParent)
+        return AvailableProducts?.Where(x => x.IsCheckedOrInheritedFromParent)
           .Select(x => x.Product.Code)
           .Distinct()
-          .Count();
+          .Count() ?? 0;
       }
     }
 
@@ -307,7 +307,7 @@ namespace GalbeLia.Controls.InstallSoftware
                 {
                   if (!child.AllowOtherDefaultDirectory)
                   {
-                    var alreadyInstalled = LicenseSetting.GetInstallations().Any(x => x.ProductCode == productCode);
+                    var alreadyInstalled = LicenseSetting.GetInstallations().Any(x => x.ProductCode == child.Code);
 
                     if (!alreadyInstalled)
                     {
@@ -326,7 +326,7 @@ namespace GalbeLia.Controls.InstallSoftware
 
         var availableProducts = products
           .Where(x => x.Code != "ClientUpdater")
-          .Select(x => new InstallProductViewModel(this, x, SiteInstallations))
+          .Select(x => new InstallProductViewModel(this, x, () => SiteInstallations))
           .ToArray();
 
         var childProducts = availableProducts
@@ -447,7 +447,7 @@ namespace GalbeLia.Controls.InstallSoftware
     {
       if (ProductConfigurations == null)
       {
-        ProductConfigurations = AvailableProducts.Where(x => x.IsCheckedOrInheritedFromParent).Select(x => new ProductConfigurationViewModel(this, _iis, product: x.Product, site: Site, otherSitesWhereApplicationIsInstalled: GetOtherSitesWhereApplicationIsInstalled(x.Product.Code), productWasOnlySelectedBecauseItIsADependency: !x.IsChecked && x.InheritedFromParent)).ToList();
+        ProductConfigurations = AvailableProducts?.Where(x => x.IsCheckedOrInheritedFromParent).Select(x => new ProductConfigurationViewModel(this, _iis, product: x.Product, site: Site, otherSitesWhereApplicationIsInstalled: GetOtherSitesWhereApplicationIsInstalled(x.Product.Code), productWasOnlySelectedBecauseItIsADependency: !x.IsChecked && x.InheritedFromParent)).ToList();
       }
       else
       {
@@ -650,7 +650,7 @@ namespace GalbeLia.Controls.InstallSoftware
       private InstallProductViewModel[] _offspringProductDependencies;
       private InstallProductViewModel[] _parentProductDependencies;
       private List<InstallProductViewModel> _missingProductDependencies;
-      private readonly ICollection<ProductViewModel> _siteInstallations;
+      private readonly Func<ICollection<ProductViewModel>> _siteInstallations;
 
       public manager_product Product { get; }
 
@@ -724,7 +724,7 @@ namespace GalbeLia.Controls.InstallSoftware
 
       public bool IsIisApplication => !string.IsNullOrEmpty(Product.IisDefaultApplicationPath);
 
-      public bool ProductIsInstalledInSite => _siteInstallations.Any(x => x.ProductCode == Product.Code);
+      public bool ProductIsInstalledInSite => _siteInstallations().Any(x => x.ProductCode == Product.Code);
 
       public string Tooltip
       {
@@ -746,7 +746,7 @@ namespace GalbeLia.Controls.InstallSoftware
         }
       }
 
-      public InstallProductViewModel(ViewModelBase parent, manager_product product, ICollection<ProductViewModel> siteInstallations)
+      public InstallProductViewModel(ViewModelBase parent, manager_product product, Func<ICollection<ProductViewModel>> siteInstallations)
         : base(parent)
       {
         _siteInstallations = siteInstallations;
@@ -763,7 +763,7 @@ namespace GalbeLia.Controls.InstallSoftware
         {
           var missingProductDependencies = OffspringProductDependencies.Where(x =>
           {
-            var productNotInstalled = _siteInstallations.All(installation => installation.ProductCode != x.Product.Code);
+            var productNotInstalled = _siteInstallations().All(installation => installation.ProductCode != x.Product.Code);
 
             if (productNotInstalled && site != null && LicenseSetting.GetSiteApplicationInstalledInOtherSite(site.Name, x.Product.Code) != null)
             {

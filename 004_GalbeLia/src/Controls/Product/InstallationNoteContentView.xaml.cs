@@ -28,9 +28,9 @@ namespace GalbeLia.Controls.Product
 
         #endregion Constructors
 
-        #region Methods (4)
+        #region Methods (5)
 
-        // Private Methods (4) 
+        // Private Methods (5) 
 
         private void Initialize()
         {
@@ -46,7 +46,7 @@ namespace GalbeLia.Controls.Product
                 }
                 _contentWatcher = FileSystemWatcher2.Watch(vm.FullPath, (e, a) =>
                 {
-                    vm.RefreshContent();
+                    vm.Initialize();
                     Dispatcher.BeginInvoke(new Action(() => ShowMarkdown(vm)));
                 }, 500);
                 _contentWatcher.EnableRaisingEvents = true;
@@ -69,6 +69,12 @@ namespace GalbeLia.Controls.Product
         private void InstallationNoteContentView_OnLoaded(object sender, RoutedEventArgs e)
         {
             Initialize();
+        }
+
+        private void InstallationNoteContentView_OnUnloaded(object sender, RoutedEventArgs e)
+        {
+            _contentWatcher?.Stop();
+            _contentWatcher = null;
         }
 
         #endregion Methods

@@ -101,7 +101,7 @@ namespace GalbeLia.Controls.Product
             LoadAsync(
                 load: () =>
                 {
-                    var process = StartNewProcess();
+                    using var process = StartNewProcess();
                     var output = process.StartInfo.RedirectStandardError ? process.StandardError.ReadToEnd() : null;
                     process.WaitForExit();
                     if (process.ExitCode != 0 || !string.IsNullOrEmpty(output))

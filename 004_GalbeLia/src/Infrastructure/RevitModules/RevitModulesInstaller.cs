@@ -54,7 +54,7 @@ namespace GalbeLia.Infrastructure.RevitModules
 
         public void Installed(Installation installation)
         {
-            var year = int.Parse(installation.ProductCode.Substring(installation.ParentProductCode.Length));
+            int.TryParse(installation.ProductCode.Substring(installation.ParentProductCode?.Length ?? 0), out var year);
             Updated(installation);
         }
 
@@ -115,7 +115,7 @@ namespace GalbeLia.Infrastructure.RevitModules
                     moduleCodesList.Insert(0, "Algemeen");
                 }
 
-                foreach (var templateAddin in templateRevitAddins.AddIns)
+                foreach (var templateAddin in templateRevitAddins.AddIns.OrderBy(x => x.Code != "Algemeen"))
                 {
                     if (moduleCodesList.SingleOrDefault(x => x == templateAddin.Code) != null)
                     {
