@@ -47,6 +47,10 @@ namespace Brisania.Licensing.Common.Utils
             {
                 throttledAction.Action();
             }
+            catch (Exception exception)
+            {
+                throttledAction.Exception = exception;
+            }
             finally
             {
                 lock (_lockObject)

@@ -8,6 +8,8 @@ namespace Brisania.Licensing.Common.Utils
 
         public ThrottledActionState State { get; internal set; }
 
+        public Exception Exception { get; internal set; }
+
         public bool IsExecuted
         {
             get { return State == ThrottledActionState.Executed; }

@@ -116,6 +116,10 @@ namespace Brisania.Licensing.Common.Client.Infrastructure
 				{
 					Thread.Sleep(500);
 				}
+				if (throttledAction.Exception != null)
+				{
+					throw throttledAction.Exception;
+				}
 			}
 			else
 			{
