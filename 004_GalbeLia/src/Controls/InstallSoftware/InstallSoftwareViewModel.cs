@@ -761,9 +761,10 @@ namespace GalbeLia.Controls.InstallSoftware
         }
         else
         {
+          var siteInstallations = _siteInstallations();
           var missingProductDependencies = OffspringProductDependencies.Where(x =>
           {
-            var productNotInstalled = _siteInstallations().All(installation => installation.ProductCode != x.Product.Code);
+            var productNotInstalled = siteInstallations.All(installation => installation.ProductCode != x.Product.Code);
 
             if (productNotInstalled && site != null && LicenseSetting.GetSiteApplicationInstalledInOtherSite(site.Name, x.Product.Code) != null)
             {
