@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
-using System.Threading;
 using Brisania.Licensing.Common.Client.Entities;
 using Brisania.Licensing.Common.Client.Helpers;
 using Brisania.Licensing.Common.Utils;
@@ -72,26 +71,15 @@ namespace Brisania.Licensing.Common.Client.Infrastructure
 		{
 			get
 			{
-				object lockObject = LicenseSetting.LockObject;
-				object obj = lockObject;
-				Monitor.Enter(lockObject);
-				try
+				lock (LicenseSetting.LockObject)
 				{
 					if (LicenseSetting._my == null)
 					{
 						LicenseSetting._my = LicenseSettingHelper.Initialize<LicenseSetting>(LicenseSetting.ConfigPath);
 					}
 				}
-				finally
-				{
-					Monitor.Exit(obj);
-				}
 				return LicenseSetting._my;
 			}
-		}
-
-		public LicenseSetting()
-		{
 		}
 
 		internal static void Save()
@@ -137,7 +125,7 @@ namespace Brisania.Licensing.Common.Client.Infrastructure
 			Installation installation = (
 				from x in LicenseSetting.My.Installations
 				where x.Id == id
-				select x).SingleOrDefault<Installation>();
+				select x).SingleOrDefault();
 			if (installation != null)
 			{
 				LicenseSetting.My.Installations.Remove(installation);
@@ -165,7 +153,7 @@ namespace Brisania.Licensing.Common.Client.Infrastructure
 				if ((
 					from x in LicenseSetting.My.Installations
 					where x.Id == installation.Id
-					select x).SingleOrDefault<Installation>() != null)
+					select x).SingleOrDefault() != null)
 				{
 					continue;
 				}
@@ -188,7 +176,7 @@ namespace Brisania.Licensing.Common.Client.Infrastructure
 			return (
 				from x in LicenseSetting.GetInstallations()
 				where x.Id == id
-				select x).Single<Installation>();
+				select x).Single();
 		}
 
 		public static void UpdateInstallation(string id, string description = null, string version = null, DateTime? updatedAt = null, string[] patchFiles = null, string productDescription = null, bool? beta = null)
@@ -226,7 +214,7 @@ namespace Brisania.Licensing.Common.Client.Infrastructure
 			return (
 				from x in LicenseSetting.GetInstallations()
 				where x.ProductCode.ToLower() == productCode.ToLower()
-				select x.Version).FirstOrDefault<string>();
+				select x.Version).FirstOrDefault();
 		}
 
 		public static string GetInstalledDirectory(string productCode)
@@ -234,7 +222,7 @@ namespace Brisania.Licensing.Common.Client.Infrastructure
 			return (
 				from x in LicenseSetting.GetInstallations()
 				where x.ProductCode.ToLower() == productCode.ToLower()
-				select x.Directory).FirstOrDefault<string>();
+				select x.Directory).FirstOrDefault();
 		}
 
 		public static void Update(bool? updateAllOnStartup = null, bool? runAsAdministrator = null, bool? isServerInstallation = null, int? backupSoftwareBeforeUpdateCount = null, string backupFolderName = null, bool? betaOnStartup = null, bool? masterOnStartup = null, string pat = null, string buildBranchName = null)
@@ -249,7 +237,7 @@ namespace Brisania.Licensing.Common.Client.Infrastructure
 			}
 			if (isServerInstallation.HasValue)
 			{
-				LicenseSetting.My.IsServerInstallation = new bool?(isServerInstallation.Value);
+				LicenseSetting.My.IsServerInstallation = isServerInstallation.Value;
 			}
 			if (backupSoftwareBeforeUpdateCount.HasValue)
 			{
@@ -340,8 +328,8 @@ namespace Brisania.Licensing.Common.Client.Infrastructure
 			}
 			ProductDependencyOtherLocation productDependencyOtherLocation = (
 				from x in LicenseSetting.My.ProductDependencyOtherLocations
-				where (x.SiteName != siteName ? false : x.ProductCode == productCode)
-				select x).SingleOrDefault<ProductDependencyOtherLocation>();
+				where x.SiteName == siteName && x.ProductCode == productCode
+				select x).SingleOrDefault();
 			if (productDependencyOtherLocation == null)
 			{
 				productDependencyOtherLocation = new ProductDependencyOtherLocation()
@@ -364,8 +352,8 @@ namespace Brisania.Licensing.Common.Client.Infrastructure
 			}
 			return (
 				from x in productDependencyOtherLocations
-				where (x.SiteName != siteName ? false : x.ProductCode == productCode)
-				select x).SingleOrDefault<ProductDependencyOtherLocation>()?.InstalledAtSiteName;
+				where x.SiteName == siteName && x.ProductCode == productCode
+				select x).SingleOrDefault()?.InstalledAtSiteName;
 		}
 	}
 }

@@ -35,8 +35,8 @@ namespace Brisania.Licensing.Common.Client.Infrastructure
 			{
 				return false;
 			}
-			int[] parts1 = version1.Split(new char[] { '.' }).Select<string, int>(new Func<string, int>(int.Parse)).ToArray<int>();
-			int[] parts2 = version2.Split(new char[] { '.' }).Select<string, int>(new Func<string, int>(int.Parse)).ToArray<int>();
+			int[] parts1 = version1.Split(new char[] { '.' }).Select(int.Parse).ToArray();
+			int[] parts2 = version2.Split(new char[] { '.' }).Select(int.Parse).ToArray();
 			for (int i = 0; i < parts1.Length; i++)
 			{
 				int part2 = (i < parts2.Length ? parts2[i] : 0);
@@ -54,63 +54,51 @@ namespace Brisania.Licensing.Common.Client.Infrastructure
 
 		public DownloadStatus DownloadProductVersion(string productCode, string parentProductCode, bool beta, string path, bool isNewInstallation, string currentVersion, ProductVersionInfo productVersion, bool forceDownload = false, bool ignoreNewerVersionAlreadyInstalled = false)
 		{
-			string str = MachineKey.Get();
+			string serial = MachineKey.Get();
 			this.CurrentProductCode = productCode;
-			using (AuthenticatedClientServiceClient authenticatedClientServiceClient = AuthenticatedClientServiceClient.Default.Invoke())
+			using (AuthenticatedClientServiceClient authenticatedClientServiceClient = AuthenticatedClientServiceClient.Default())
 			{
 				if (productVersion == null)
 				{
-					ServerResultOfProductVersionVpaD5_SVz serverResultOfProductVersionVpaD5SVz = authenticatedClientServiceClient.GetLatestProductVersionByParameters(new GetLatestProductVersionParameters()
+					ServerResultOfProductVersionVpaD5_SVz latestVersion = authenticatedClientServiceClient.GetLatestProductVersionByParameters(new GetLatestProductVersionParameters()
 					{
-						Serial = str,
+						Serial = serial,
 						ProductCode = productCode,
 						Beta = beta,
 						ParentProductCode = parentProductCode
-					}).ThrowPossibleException<ServerResultOfProductVersionVpaD5_SVz>();
-					if (serverResultOfProductVersionVpaD5SVz.Result == null)
+					}).ThrowPossibleException();
+					if (latestVersion.Result == null)
 					{
 						return DownloadStatus.VersionNotFound;
 					}
-					productVersion = new ProductVersionInfo(serverResultOfProductVersionVpaD5SVz.Result);
-					beta = serverResultOfProductVersionVpaD5SVz.Result.Beta;
-					Log.Debug("Update found - version: {0}, beta: {1}", new object[] { productVersion, beta });
+					productVersion = new ProductVersionInfo(latestVersion.Result);
+					beta = latestVersion.Result.Beta;
+					Log.Debug("Update found - version: {0}, beta: {1}", productVersion, beta);
 				}
-				string str1 = productVersion.ToString();
-				if (!forceDownload && str1 == currentVersion)
+				string version = productVersion.ToString();
+				if (!forceDownload && version == currentVersion)
 				{
 					return DownloadStatus.NoNewVersionAvailable;
 				}
-				if (!ignoreNewerVersionAlreadyInstalled && currentVersion != null && str1 != null && this.Version1IsGreaterThanVersion2(currentVersion, str1))
+				if (!ignoreNewerVersionAlreadyInstalled && currentVersion != null && version != null && this.Version1IsGreaterThanVersion2(currentVersion, version))
 				{
 					return DownloadStatus.NewerVersionAlreadyInstalled;
 				}
-				this.CurrentVersion = str1;
+				this.CurrentVersion = version;
 			}
 			if (this._throttle)
 			{
 				ThrottledAction throttledAction = ProductDownloader.ActionThrottler.Execute(() => ProductDownloader.DownloadPatch(productCode, productVersion, beta, path, delegate(double progress)
 				{
-					EventHandler<ProductDownloader.DownloadingVersionEventArgs> downloadingVersion = this.DownloadingVersion;
-					if (downloadingVersion != null)
-					{
-						downloadingVersion(this, new ProductDownloader.DownloadingVersionEventArgs(new double?(progress)));
-					}
+					this.DownloadingVersion?.Invoke(this, new ProductDownloader.DownloadingVersionEventArgs(progress));
 				}));
 				if (throttledAction.State == ThrottledActionState.Queued)
 				{
-					EventHandler<ProductDownloader.DownloadingVersionEventArgs> eventHandler = this.DownloadingVersion;
-					if (eventHandler != null)
-					{
-						eventHandler(this, new ProductDownloader.DownloadingVersionEventArgs(null));
-					}
+					this.DownloadingVersion?.Invoke(this, new ProductDownloader.DownloadingVersionEventArgs(null));
 				}
 				else if (throttledAction.State == ThrottledActionState.Executing)
 				{
-					EventHandler<ProductDownloader.DownloadingVersionEventArgs> eventHandler1 = this.DownloadingVersion;
-					if (eventHandler1 != null)
-					{
-						eventHandler1(this, new ProductDownloader.DownloadingVersionEventArgs(new double?(-1)));
-					}
+					this.DownloadingVersion?.Invoke(this, new ProductDownloader.DownloadingVersionEventArgs(-1));
 				}
 				while (!throttledAction.IsExecuted)
 				{
@@ -125,11 +113,7 @@ namespace Brisania.Licensing.Common.Client.Infrastructure
 			{
 				ProductDownloader.DownloadPatch(productCode, productVersion, beta, path, delegate(double progress)
 				{
-					EventHandler<ProductDownloader.DownloadingVersionEventArgs> downloadingVersion = this.DownloadingVersion;
-					if (downloadingVersion != null)
-					{
-						downloadingVersion(this, new ProductDownloader.DownloadingVersionEventArgs(new double?(progress)));
-					}
+					this.DownloadingVersion?.Invoke(this, new ProductDownloader.DownloadingVersionEventArgs(progress));
 				});
 			}
 			return DownloadStatus.NewVersionDownloaded;
@@ -139,7 +123,7 @@ namespace Brisania.Licensing.Common.Client.Infrastructure
 		{
 			try
 			{
-				using (AuthenticatedFileTransferServiceClient authenticatedFileTransferServiceClient = AuthenticatedFileTransferServiceClient.Default.Invoke())
+				using (AuthenticatedFileTransferServiceClient authenticatedFileTransferServiceClient = AuthenticatedFileTransferServiceClient.Default())
 				{
 					DownloadProductVersionRequest downloadProductVersionRequest = new DownloadProductVersionRequest()
 					{
@@ -151,7 +135,7 @@ namespace Brisania.Licensing.Common.Client.Infrastructure
 						Revision = productVersion.Revision,
 						Beta = beta
 					};
-					Log.Debug("Downloading update - version: {0}, beta: {1}, url: {2}", new object[] { productVersion, beta, authenticatedFileTransferServiceClient.Endpoint.Address.Uri });
+					Log.Debug("Downloading update - version: {0}, beta: {1}, url: {2}", productVersion, beta, authenticatedFileTransferServiceClient.Endpoint.Address.Uri);
 					ProductVersionContent productVersionContent = authenticatedFileTransferServiceClient.DownloadProductVersion(downloadProductVersionRequest);
 					using (productVersionContent.FileByteStream)
 					{
@@ -161,9 +145,9 @@ namespace Brisania.Licensing.Common.Client.Infrastructure
 			}
 			catch (CommunicationException)
 			{
-				using (AuthenticatedClientServiceClient authenticatedClientServiceClient = AuthenticatedClientServiceClient.Default.Invoke())
+				using (AuthenticatedClientServiceClient authenticatedClientServiceClient = AuthenticatedClientServiceClient.Default())
 				{
-					File.WriteAllBytes(destinationPath, authenticatedClientServiceClient.GetProductVersion(productCode, productVersion.Major, productVersion.Minor, productVersion.Build, productVersion.Revision, beta).ThrowPossibleException<ServerResultOfbase64Binary>().Result);
+					File.WriteAllBytes(destinationPath, authenticatedClientServiceClient.GetProductVersion(productCode, productVersion.Major, productVersion.Minor, productVersion.Build, productVersion.Revision, beta).ThrowPossibleException().Result);
 				}
 			}
 		}
@@ -172,21 +156,17 @@ namespace Brisania.Licensing.Common.Client.Infrastructure
 		{
 			using (FileStream fileStream = File.Create(path))
 			{
-				int num = 0;
-				long num1 = (long)0;
-				byte[] numArray = new byte[10000];
+				int bytesRead;
+				long totalBytesRead = 0;
+				byte[] buffer = new byte[10000];
 				do
 				{
-					num = byteStream.Read(numArray, 0, (int)numArray.Length);
-					fileStream.Write(numArray, 0, num);
-					num1 += (long)num;
-					double num2 = (double)num1 / (double)length;
-					if (progressChanged != null)
-					{
-						progressChanged(num2);
-					}
+					bytesRead = byteStream.Read(buffer, 0, buffer.Length);
+					fileStream.Write(buffer, 0, bytesRead);
+					totalBytesRead += bytesRead;
+					progressChanged?.Invoke((double)totalBytesRead / length);
 				}
-				while (num > 0);
+				while (bytesRead > 0);
 			}
 		}
 
