@@ -71,7 +71,7 @@ namespace GalbeLia.Helper
             Directory.CreateDirectory(_backupsDirectory);
             string[] backupFilePaths = GetBackupFilePaths();
             string backupPath = Path.Combine(_backupsDirectory,
-                $"{Installation.ProductCode}_{version}_{Installation.Id}_{DateTime.Now:yyyyMMddHHmmss}.zip");
+                $"{Installation.ProductCode}_{version}_{Installation.Id}_{DateTime.Now.ToString(BACKUP_DATE_FORMAT)}.zip");
 
             File.Copy(installationBackupZipPath, backupPath, true);
             File.Delete(installationBackupZipPath);

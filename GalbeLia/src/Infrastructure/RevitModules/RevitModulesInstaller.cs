@@ -108,14 +108,14 @@ namespace GalbeLia.Infrastructure.RevitModules
 
                 // IMPORTANT --> Change the sequence of addins for loading 'Algemeen'-addin (if there is one) first.
                 var moduleCodesList = moduleCodes.ToList();
-                if (moduleCodesList.Contains("Algemeen") || moduleCodesList.Contains(generalAccessCode))
+                if (moduleCodesList.Contains(Licensing.GeneralAccessCode) || moduleCodesList.Contains(generalAccessCode))
                 {
-                    moduleCodesList.Remove("Algemeen");
+                    moduleCodesList.Remove(Licensing.GeneralAccessCode);
                     moduleCodesList.Remove(generalAccessCode);
-                    moduleCodesList.Insert(0, "Algemeen");
+                    moduleCodesList.Insert(0, Licensing.GeneralAccessCode);
                 }
 
-                foreach (var templateAddin in templateRevitAddins.AddIns.OrderBy(x => x.Code != "Algemeen"))
+                foreach (var templateAddin in templateRevitAddins.AddIns.OrderBy(x => x.Code != Licensing.GeneralAccessCode))
                 {
                     if (moduleCodesList.SingleOrDefault(x => x == templateAddin.Code) != null)
                     {
