@@ -66,7 +66,7 @@ namespace GalbeLia
                 return;
             }
 
-            var noWindow = MainArgs.HasKey("nowindow");
+            var noWindow = MainArgs.HasKey(MainArgKey.NoWindow);
 
             CreateShortcuts();
             RefreshHasActiveLicense();
@@ -88,7 +88,7 @@ namespace GalbeLia
                     RefreshHasActiveLicense();
 
 
-                    var activationCode = MainArgs.GetValue<string>("activationcode");
+                    var activationCode = MainArgs.GetValue<string>(MainArgKey.ActivationCode);
 
                     if (!HasActiveLicense && activationCode == null)
                     {
@@ -128,7 +128,7 @@ namespace GalbeLia
                 },
                 () =>
                 {
-                    if (MainArgs.HasKey("updatelicense"))
+                    if (MainArgs.HasKey(MainArgKey.UpdateLicense))
                     {
                         Close();
                         return;
@@ -151,12 +151,12 @@ namespace GalbeLia
                         ref Errors);
                     }
 
-                    if (MainArgs.HasKey("exitonstartup") || MainArgs.HasKey("updateall") || MainArgs.HasKey("update") || MainArgs.HasKey("updatebydescription"))
+                    if (MainArgs.HasKey(MainArgKey.ExitOnStartup) || MainArgs.HasKey(MainArgKey.UpdateAll) || MainArgs.HasKey(MainArgKey.Update) || MainArgs.HasKey(MainArgKey.UpdateByDescription))
                     {
                         this.StartupCompleted += (s, e) => this.Close();
                     }
 
-                    var tempInstaller = MainArgs.GetValue<string>("installer");
+                    var tempInstaller = MainArgs.GetValue<string>(MainArgKey.Installer);
                     if (tempInstaller != null && HasActiveLicense)
                     {
                         var arr = tempInstaller.Split(':');
@@ -190,7 +190,7 @@ namespace GalbeLia
                         }
                     }
 
-                    var installerArgs = MainArgs.GetValue<string>("install");
+                    var installerArgs = MainArgs.GetValue<string>(MainArgKey.Install);
                     if (installerArgs != null && HasActiveLicense)
                     {
                         if (Installations.FirstOrDefault(x => x.ProductCode.ToLower() == installerArgs.ToLower()) != null)
@@ -216,30 +216,30 @@ namespace GalbeLia
 
                     if (hasActiveLicense)
                     {
-                        var forceUpdate = MainArgs.HasKey("forceupdate");
+                        var forceUpdate = MainArgs.HasKey(MainArgKey.ForceUpdate);
 
                         UpdateType? GetUpdateType()
                         {
-                            var value = MainArgs.GetValue<string>("type");
+                            var value = MainArgs.GetValue<string>(MainArgKey.Type);
                             return value == null ? null as UpdateType? : (UpdateType)Enum.Parse(typeof(UpdateType), value, true);
                         }
 
-                        if (MainArgs.HasKey("updateall"))
+                        if (MainArgs.HasKey(MainArgKey.UpdateAll))
                         {
                             var updateType = GetUpdateType();
 
                             UpdateProducts(null, updateType: updateType, forceUpdate: forceUpdate);
                         }
-                        else if (MainArgs.GetValue<string>("update") != null)
+                        else if (MainArgs.GetValue<string>(MainArgKey.Update) != null)
                         {
-                            var productCode = MainArgs.GetValue<string>("update");
+                            var productCode = MainArgs.GetValue<string>(MainArgKey.Update);
                             var updateType = GetUpdateType();
 
                             UpdateProducts(productCode, updateType: updateType, forceUpdate: forceUpdate);
                         }
-                        else if (MainArgs.GetValue<string>("updatebydescription") != null)
+                        else if (MainArgs.GetValue<string>(MainArgKey.UpdateByDescription) != null)
                         {
-                            var productDescription = MainArgs.GetValue<string>("updatebydescription");
+                            var productDescription = MainArgs.GetValue<string>(MainArgKey.UpdateByDescription);
                             var updateType = GetUpdateType();
 
                             UpdateProducts(productDescription, isDescription: true, updateType: updateType, forceUpdate: forceUpdate);
@@ -457,16 +457,16 @@ namespace GalbeLia
             var updatingCount = 0;
             var output = new ClientUpdaterOutput();
 
-            var noParallel = MainArgs.HasKey("noparallel");
+            var noParallel = MainArgs.HasKey(MainArgKey.NoParallel);
 
-            if (MainArgs.HasKey("nowindow"))
+            if (MainArgs.HasKey(MainArgKey.NoWindow))
             {
                 Console.Out.WriteLine("Updating products...");
             }
 
             if (!Installations.Any())
             {
-                if (MainArgs.HasKey("nowindow"))
+                if (MainArgs.HasKey(MainArgKey.NoWindow))
                 {
                     Console.Out.WriteLine("No installed products found");
                 }
@@ -498,7 +498,7 @@ namespace GalbeLia
                         return false;
                 }
 
-                if (MainArgs.HasKey("nowindow"))
+                if (MainArgs.HasKey(MainArgKey.NoWindow))
                 {
                     Console.Out.WriteLine("[{0}] Current version {1}", installation.InstallationDescription ?? installation.ProductDescription, installation.Version);
                 }
@@ -629,12 +629,12 @@ namespace GalbeLia
             {
                 IsUpdatingAll = false;
 
-                if (!MainArgs.HasKey("nowindow"))
+                if (!MainArgs.HasKey(MainArgKey.NoWindow))
                 {
                     Console.Out.Write(XmlSerialization.SerializeToString(output));
                 }
 
-                var executeAfterUpdate = MainArgs.GetValue<string>("executeafterupdate");
+                var executeAfterUpdate = MainArgs.GetValue<string>(MainArgKey.ExecuteAfterUpdate);
                 if (executeAfterUpdate != null)
                 {
                     Process.Start(executeAfterUpdate);

@@ -2,6 +2,7 @@ using Brisania.Licensing.Common.Client;
 using Brisania.Licensing.Common.Client.Infrastructure;
 using Brisania.Licensing.Common.Utils;
 using GalbeLia.Controls.Product;
+using GalbeLia.Constants;
 using BrisaNia_Infrastructure;
 using BrisaNia_Infrastructure.Serialization;
 using BrisaNia_InfrastructureWPF.Windows;
@@ -26,7 +27,7 @@ namespace GalbeLia
         }
         public static int? UpdateClientUpdater()
         {
-            if (MainArgs.HasKey("updatelicense") || MainArgs.HasKey("noupdateself"))
+            if (MainArgs.HasKey(MainArgKey.UpdateLicense) || MainArgs.HasKey(MainArgKey.NoUpdateSelf))
             {
                 Log.Debug("Not updating self");
                 return null;
@@ -71,7 +72,7 @@ namespace GalbeLia
                         .ToList();
 
                     Log.Debug("Starting temp process to update self");
-                    var processId = Process.Start(tempUpdaterProcess, MainArgs.KeyPrefix.ToString() + "updateself " + currentArgs.Join(" ")).Id;
+                    var processId = Process.Start(tempUpdaterProcess, MainArgs.KeyPrefix.ToString() + MainArgKey.UpdateSelf + " " + currentArgs.Join(" ")).Id;
                     return processId;
                 }
             }

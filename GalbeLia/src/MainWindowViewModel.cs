@@ -15,6 +15,7 @@ using Brisania.Licensing.Common.Utils.Exceptions;
 using GalbeLia.Controls.IisProduct;
 using GalbeLia.Controls.IisSiteManager;
 using GalbeLia.Controls.Product;
+using GalbeLia.Constants;
 using GalbeLia.Controls.Settings;
 using GalbeLia.Helper;
 using GalbeLia.Infrastructure;
@@ -369,7 +370,7 @@ namespace GalbeLia
 
         protected override void BeforeLoadAsync(string message, string subMessage, string callerMemberName)
         {
-            var noWindow = MainArgs.HasKey("nowindow");
+            var noWindow = MainArgs.HasKey(MainArgKey.NoWindow);
 
             if (noWindow)
             {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using BrisaNia_Infrastructure;
+using GalbeLia.Constants;
 
 namespace GalbeLia.Helper
 {
@@ -8,7 +9,7 @@ namespace GalbeLia.Helper
     {
         public static void ShowMessage(string message, ref ObservableCollection<string> errors)
         {
-            if (MainArgs.HasKey("nowindow"))
+            if (MainArgs.HasKey(MainArgKey.NoWindow))
             {
                 Console.WriteLine(message);
                 return;
