@@ -152,7 +152,7 @@ namespace GalbeLia.Helper
                             message.AppendFormat(
                                 "Error trying to copy the file: {0}\n{1}\n\nIf it's in use then close the applications that are using it.",
                                 relativePath, ex.Message);
-                            var messageBoxResult = BrisaNia_InfrastructureWPF.MessageBoxWpf.MessageBox.Show(message.ToString(), "BrisaNia Updater",
+                            var messageBoxResult = BrisaNia_InfrastructureWPF.MessageBoxWpf.MessageBox.Show(message.ToString(), MainWindowViewModel.ProductName,
                                 MessageBoxImage.Question,
                                 new IMessageBoxWpfButton[]
                                     {MessageBoxWpfButton.Create("Retry"), MessageBoxWpfButton.Create(MessageBoxResult.Cancel)});

@@ -40,7 +40,7 @@ namespace GalbeLia.Controls.IisSiteManager
 
         void UpdateToLatestCommand_Execute(object obj)
         {
-            if (MessageBox.Show($"Are you sure you want to update all applications of the site '{Site.Name}' to the latest available version?", "BrisaNia Updater", MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
+            if (MessageBox.Show($"Are you sure you want to update all applications of the site '{Site.Name}' to the latest available version?", MainWindowViewModel.ProductName, MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
                 return;
             var beta = MainWindow.Beta;
             foreach (var item in Applications)

@@ -325,7 +325,7 @@ namespace GalbeLia.Controls.InstallSoftware
         }
 
         var availableProducts = products
-          .Where(x => x.Code != "ClientUpdater")
+          .Where(x => x.Code != MainWindowViewModel.ProductCode)
           .Select(x => new InstallProductViewModel(this, x, () => SiteInstallations))
           .ToArray();
 

@@ -389,7 +389,7 @@ namespace GalbeLia.Controls.Product
 
         private void RemoveCommand_Execute(object obj)
         {
-            if (MessageBox.Show($"Are you sure you want to remove the installation '{InstallationDescription ?? ProductDescription}'?", "BrisaNia Updater", MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
+            if (MessageBox.Show($"Are you sure you want to remove the installation '{InstallationDescription ?? ProductDescription}'?", MainWindowViewModel.ProductName, MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
                 return;
 
             LoadAsync(
